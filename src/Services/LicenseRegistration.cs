@@ -1,0 +1,6 @@
+namespace GalmeFen.Installer.Services;
+
+public class LicenseRegistration
+{
+    public Guid RegistrationKey { get; set; }
+}
