@@ -3,7 +3,8 @@
  * read from the cache. Refresh fetches either every product with its newest component versions for
  * download, or the products matching installed CAD versions, their installed components and
  * products no longer in the catalogue. It then sorts the result into Products. Both paths change
- * the component objects held in the cache.
+ * the component objects held in the cache, which the install page reads; each Refresh starts again
+ * from the catalogue's own component lists, and installation mode clears the download-only flag.
  */
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -23,6 +24,7 @@ public sealed partial class SelectionViewModel : WizardPageViewModelBase
     private readonly IInstallerService _installerService;
     private readonly IMemoryCache _cache;
     private readonly ILogger _logger;
+    private readonly Dictionary<InstallerProduct, List<InstallerComponent>> _catalogueComponents = [];
 
     public SelectionViewModel(
         IAllplanService allplanService,
@@ -55,6 +57,9 @@ public sealed partial class SelectionViewModel : WizardPageViewModelBase
         try
         {
             SetMode();
+
+            foreach (var product in _cache.Get<IEnumerable<InstallerProduct>>(CacheItems.Products) ?? [])
+                product.Components = _catalogueComponents.TryGetValue(product, out var components) ? components : _catalogueComponents[product] = product.Components;
 
             var designs = IsDownloadModeEnabled
             ? GetProductsForDownload()
@@ -93,6 +98,7 @@ public sealed partial class SelectionViewModel : WizardPageViewModelBase
 
             foreach (var component in components)
             {
+                component.IsDownloadOnlyEnabled = false;
                 var newestVersion = component.Versions.OrderByDescending(v => v.VersionMajor).ThenByDescending(v => v.VersionMinor).ThenByDescending(v => v.VersionPatch).First();
                 // installedComponents maps an InstallKey to the CAD major it is installed in, so a
                 // version counts only when that major matches this product.
