@@ -14,8 +14,8 @@ public partial class PreparationPage : WizardPage
 {
 	public PreparationPage(PreparationViewModel viewModel)
 	{
-		InitializeComponent();
 		TokenLocator.AddCustomValidationRule(new LicenseKeyToken());
+		InitializeComponent();
 		DataContext = viewModel;
 	}
 
