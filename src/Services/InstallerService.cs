@@ -403,7 +403,7 @@ public class InstallerService : IInstallerService, IDisposable
         var outputFilePath = Path.GetTempFileName();
         try
         {
-            var checkProcess = Process.Start(new ProcessStartInfo
+            using var checkProcess = Process.Start(new ProcessStartInfo
             {
                 FileName = projectToolPath,
                 ArgumentList = { projectName, "-getpath", outputFilePath },
@@ -422,7 +422,7 @@ public class InstallerService : IInstallerService, IDisposable
                 return false;
             }
 
-            var createProcess = Process.Start(new ProcessStartInfo
+            using var createProcess = Process.Start(new ProcessStartInfo
             {
                 FileName = projectToolPath,
                 ArgumentList = { projectName, "-create", allplanInstallation.NetManager.Hostname },
@@ -455,7 +455,7 @@ public class InstallerService : IInstallerService, IDisposable
         var outputFilePath = Path.GetTempFileName();
         try
         {
-            var checkProcess = Process.Start(new ProcessStartInfo
+            using var checkProcess = Process.Start(new ProcessStartInfo
             {
                 FileName = projectToolPath,
                 ArgumentList = { projectName, "-getpath", outputFilePath },
@@ -473,7 +473,7 @@ public class InstallerService : IInstallerService, IDisposable
                 return false;
             }
 
-            var createProcess = Process.Start(new ProcessStartInfo
+            using var createProcess = Process.Start(new ProcessStartInfo
             {
                 FileName = projectToolPath,
                 ArgumentList = { projectName, "-erase_y" },
