@@ -45,20 +45,20 @@ public class InstallerService : IInstallerService, IDisposable
     }
     public List<Guid> GetInstalledComponents(AllplanInstallation allplanInstallation)
     {
-        string projectFileLogPath = Path.Combine(allplanInstallation.ProgramDataPath, "Etc");
+        string etcLogFolderPath = Path.Combine(allplanInstallation.ProgramDataPath, "Etc");
         var rootFolderPath = allplanInstallation.NetManager.IsCheckedOut ? allplanInstallation.NetManager.CheckedOutNetPath : allplanInstallation.NetPath;
-        string moduleFileLogPath = Path.Combine(rootFolderPath, "Std");
-        IEnumerable<Guid> projectFileInstallKeys = !Directory.Exists(projectFileLogPath)
+        string stdLogFolderPath = Path.Combine(rootFolderPath, "Std");
+        IEnumerable<Guid> etcInstallKeys = !Directory.Exists(etcLogFolderPath)
             ? Enumerable.Empty<Guid>()
-            : Directory.GetFiles(projectFileLogPath, "*.mmil")
+            : Directory.GetFiles(etcLogFolderPath, "*.mmil")
                 .Select(f => Guid.TryParseExact(Path.GetFileNameWithoutExtension(f), "D", out Guid id) ? id : Guid.Empty)
                 .Where(id => id != Guid.Empty);
-        IEnumerable<Guid> moduleFileInstallKeys = !Directory.Exists(moduleFileLogPath)
+        IEnumerable<Guid> stdInstallKeys = !Directory.Exists(stdLogFolderPath)
             ? Enumerable.Empty<Guid>()
-            : Directory.GetFiles(moduleFileLogPath, "*.mmil")
+            : Directory.GetFiles(stdLogFolderPath, "*.mmil")
                 .Select(f => Guid.TryParseExact(Path.GetFileNameWithoutExtension(f), "D", out Guid id) ? id : Guid.Empty)
                 .Where(id => id != Guid.Empty);
-        return projectFileInstallKeys.Concat(moduleFileInstallKeys).ToList();
+        return etcInstallKeys.Concat(stdInstallKeys).ToList();
     }
     public async Task<(string LogPath, InstallationLog Log)> GetInstallationLogAsync(Guid installationKey, AllplanInstallation allplanInstallation)
     {
@@ -151,7 +151,7 @@ public class InstallerService : IInstallerService, IDisposable
                     {
                         File.Delete(filePath);
                     }
-                    using var outStream = System.IO.File.Create(filePath);
+                    using var outStream = File.Create(filePath);
                     using var zipStream = file.Open();
                     await zipStream.CopyToAsync(outStream);
                     createdFiles.Add(file.FullName);
@@ -210,7 +210,7 @@ public class InstallerService : IInstallerService, IDisposable
                     if (!excludedFiles.Contains(file.Name))
                     {
                         var filePath = GetEntryPath(rootPath, file.FullName);
-                        using var outStream = System.IO.File.Create(filePath);
+                        using var outStream = File.Create(filePath);
                         using var zipStream = file.Open();
                         await zipStream.CopyToAsync(outStream);
                         createdFiles.Add(file.FullName);
@@ -253,9 +253,9 @@ public class InstallerService : IInstallerService, IDisposable
 
         var (logPath, log) = await GetLogAsync(operation.Component.InstalledVersion.InstallKey, allplanInstallation);
         var rootFolderPath = Directory.GetParent(Path.GetDirectoryName(logPath)).FullName;
-        foreach (var fileName in log.CreatedProjects)
+        foreach (var projectName in log.CreatedProjects)
         {
-            await RemoveProjectAsync(fileName, allplanInstallation);
+            await RemoveProjectAsync(projectName, allplanInstallation);
         }
         foreach (var fileName in log.CreatedFiles)
         {
@@ -298,14 +298,14 @@ public class InstallerService : IInstallerService, IDisposable
     {
         if (registrationKey == Guid.Empty) return false;
 
-        var registerResponse = await _licenseService.UnregisterLicenseUsageAsync(registrationKey);
-        if (registerResponse.IsSuccess)
+        var unregisterResponse = await _licenseService.UnregisterLicenseUsageAsync(registrationKey);
+        if (unregisterResponse.IsSuccess)
         {
             return true;
         }
         else
         {
-            _logger.LogWarning("'{RegistrationKey}' konnte nicht deregistriert werden; Fehler: {Error}", registrationKey, registerResponse.Errors.First());
+            _logger.LogWarning("'{RegistrationKey}' konnte nicht deregistriert werden; Fehler: {Error}", registrationKey, unregisterResponse.Errors.First());
         }
         return false;
     }
@@ -381,18 +381,18 @@ public class InstallerService : IInstallerService, IDisposable
 
     private static async Task<(string, InstallationLog)> GetLogAsync(Guid installKey, AllplanInstallation allplanInstallation)
     {
-        string prjlogfilepath = Path.Combine(allplanInstallation.ProgramDataPath, "Etc");
+        string etcLogFolderPath = Path.Combine(allplanInstallation.ProgramDataPath, "Etc");
         var rootFolderPath = allplanInstallation.NetManager.IsCheckedOut ? allplanInstallation.NetManager.CheckedOutNetPath : allplanInstallation.NetPath;
-        string stdlogfilepath = Path.Combine(rootFolderPath, "Std");
-        var prjlogfilename = Path.Combine(prjlogfilepath, $"{installKey.ToString("D")}.mmil");
-        var stdlogfilename = Path.Combine(stdlogfilepath, $"{installKey.ToString("D")}.mmil");
-        if (File.Exists(prjlogfilename))
+        string stdLogFolderPath = Path.Combine(rootFolderPath, "Std");
+        var etcLogFilePath = Path.Combine(etcLogFolderPath, $"{installKey.ToString("D")}.mmil");
+        var stdLogFilePath = Path.Combine(stdLogFolderPath, $"{installKey.ToString("D")}.mmil");
+        if (File.Exists(etcLogFilePath))
         {
-            return (prjlogfilename, await InstallationLog.LoadAsync(prjlogfilename));
+            return (etcLogFilePath, await InstallationLog.LoadAsync(etcLogFilePath));
         }
-        if (File.Exists(stdlogfilename))
+        if (File.Exists(stdLogFilePath))
         {
-            return (stdlogfilename, await InstallationLog.LoadAsync(stdlogfilename));
+            return (stdLogFilePath, await InstallationLog.LoadAsync(stdLogFilePath));
         }
         throw new($"InstallLog für '{installKey}' in Allplan {allplanInstallation.Version.Major} wurde nicht gefunden");
     }
@@ -473,17 +473,17 @@ public class InstallerService : IInstallerService, IDisposable
                 return false;
             }
 
-            using var createProcess = Process.Start(new ProcessStartInfo
+            using var eraseProcess = Process.Start(new ProcessStartInfo
             {
                 FileName = projectToolPath,
                 ArgumentList = { projectName, "-erase_y" },
                 WindowStyle = ProcessWindowStyle.Hidden
             }) ?? throw new Exception($"'{projectToolPath}' konnte nicht gestartet werden");
 
-            await createProcess.WaitForExitAsync();
-            if (createProcess.ExitCode != 0)
+            await eraseProcess.WaitForExitAsync();
+            if (eraseProcess.ExitCode != 0)
             {
-                throw new Exception($"Fehler beim Entfernen von Projekt '{projectName}' (ExitCode = {createProcess.ExitCode})");
+                throw new Exception($"Fehler beim Entfernen von Projekt '{projectName}' (ExitCode = {eraseProcess.ExitCode})");
             }
             return true;
         }
