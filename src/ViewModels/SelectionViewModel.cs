@@ -61,7 +61,7 @@ public sealed partial class SelectionViewModel : WizardPageViewModelBase
             foreach (var product in _cache.Get<IEnumerable<InstallerProduct>>(CacheItems.Products) ?? [])
                 product.Components = _catalogueComponents.TryGetValue(product, out var components) ? components : _catalogueComponents[product] = product.Components;
 
-            var designs = IsDownloadModeEnabled
+            var products = IsDownloadModeEnabled
             ? GetProductsForDownload()
             : await GetProductsForInstallationAsync();
 
@@ -69,10 +69,10 @@ public sealed partial class SelectionViewModel : WizardPageViewModelBase
             // list stays and the error is only logged.
             Products.Clear();
 
-            foreach (var design in designs.OrderByDescending(p => p.AllplanVersion).ThenBy(p => p.ProductName))
+            foreach (var product in products.OrderByDescending(p => p.AllplanVersion).ThenBy(p => p.ProductName))
             {
-                design.Components = design.Components.OrderBy(c => c.Name).ToList();
-                Products.Add(design);
+                product.Components = product.Components.OrderBy(c => c.Name).ToList();
+                Products.Add(product);
             }
         }
         catch (Exception e)
@@ -127,11 +127,11 @@ public sealed partial class SelectionViewModel : WizardPageViewModelBase
 
         var logs = new List<InstallationLog>();
 
-        foreach (var (InstallKey, installation) in orphanedComponents)
+        foreach (var (installKey, installation) in orphanedComponents)
         {
             // The installation log supplies the product, component and version data that the
             // catalogue no longer holds.
-            var (orphanedProductFilePath, log) = await _installerService.GetInstallationLogAsync(InstallKey, installation);
+            var (_, log) = await _installerService.GetInstallationLogAsync(installKey, installation);
             logs.Add(log);
         }
 
@@ -168,15 +168,15 @@ public sealed partial class SelectionViewModel : WizardPageViewModelBase
     {
         // Every product is returned whatever is installed, each component set to its newest
         // version by major, minor, then patch.
-        var designs = _cache.Get<IEnumerable<InstallerProduct>>(CacheItems.Products)!.ToList();
-        foreach (var component in designs.SelectMany(p => p.Components))
+        var products = _cache.Get<IEnumerable<InstallerProduct>>(CacheItems.Products)!.ToList();
+        foreach (var component in products.SelectMany(p => p.Components))
         {
             var newestVersion = component.Versions.OrderByDescending(v => v.VersionMajor).ThenByDescending(v => v.VersionMinor).ThenByDescending(v => v.VersionPatch).First();
             component.NewVersion = newestVersion;
             component.IsDownloadOnlyEnabled = true;
         }
 
-        return designs;
+        return products;
     }
 
     private void SetMode()
