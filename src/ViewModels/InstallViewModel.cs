@@ -40,19 +40,19 @@ public sealed partial class InstallViewModel : WizardPageViewModelBase
 	private IReadOnlyList<AllplanInstallation> _allplanInstallations = [];
 
 	[ObservableProperty]
-	public bool _hasDownloads;
+	private bool _hasDownloads;
 
 	[ObservableProperty]
-	public bool _hasRemovals;
+	private bool _hasRemovals;
 
 	[ObservableProperty]
-	public bool _hasInstalls;
+	private bool _hasInstalls;
 
 	[ObservableProperty]
-	public bool _isInstalled;
+	private bool _isInstalled;
 
 	[ObservableProperty]
-	public bool _isAllplanRunning;
+	private bool _isAllplanRunning;
 
 	[ObservableProperty]
 	private string _heading = "Aufgaben";

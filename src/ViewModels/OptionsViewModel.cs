@@ -16,7 +16,7 @@ public sealed partial class OptionsViewModel : WizardPageViewModelBase
     private readonly IMemoryCache _cache;
     private readonly ILogger _logger;
 
-    public OptionsViewModel(IInstallerService installerService, IMemoryCache cache, ILogger<PreparationViewModel> logger)
+    public OptionsViewModel(IInstallerService installerService, IMemoryCache cache, ILogger<OptionsViewModel> logger)
     {
         _installerService = installerService;
         _cache = cache;
