@@ -1,5 +1,5 @@
 /*
- * Jobs 9 to 13: installing, removing and downloading component packages through InstallerService,
+ * Installing, removing and downloading component packages through InstallerService,
  * the installed components and their logs, the Allplan installations, and the licence server's
  * health check.
  */

@@ -1,5 +1,5 @@
 /*
- * Jobs 3, 4 and 6: the licence agreement, the licence key check and the product selection, through
+ * The licence agreement, the licence key check and the product selection, through
  * the page view models over the program's own services.
  */
 using GalmeFen.Installer.Models;
